@@ -2,7 +2,7 @@
  * Holds the add-on settings, read from a custom configuration section when the options object is
  * created. MediebankSection loads the section once and caches it in a static field, falling back
  * to an empty section when none is configured. MediebankOptions then copies the secret, the target
- * folder id and the page size from it.
+ * folder id, the page size and, when set, the base address from it.
  */
 using System;
 using System.Configuration;
@@ -34,6 +34,10 @@ namespace Mediebank.Optimizely
             // A page size of zero or less makes the controller skip the API call and show an empty
             // list.
             ImageListPageSize = MediebankSection.Configuration.ImageListPageSize;
+            if (!string.IsNullOrEmpty(MediebankSection.Configuration.BaseAddress))
+            {
+                BaseAddress = MediebankSection.Configuration.BaseAddress;
+            }
         }
     }
 
@@ -61,5 +65,7 @@ namespace Mediebank.Optimizely
         public int DownloadToAssetFolderId => (int)base["downloadToAssetFolderId"];
         [ConfigurationProperty("imageListPageSize", IsRequired = true)]
         public int ImageListPageSize => (int)base["imageListPageSize"];
+        [ConfigurationProperty("baseAddress")]
+        public string BaseAddress => (string)base["baseAddress"];
     }
 }

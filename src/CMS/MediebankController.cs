@@ -77,7 +77,7 @@ namespace Mediebank.Optimizely.CMS
             // the page stays unchanged.
             var totalCountOfImages = model?.ImageList?.TotalCount;
 
-            if (totalCountOfImages > model.CurrentPage * _configurationOptions.ImageListPageSize)
+            if (totalCountOfImages > (model.CurrentPage + 1) * _configurationOptions.ImageListPageSize)
             {
                 model.CurrentPage++;
             }
