@@ -43,24 +43,16 @@ namespace Mediebank.Optimizely.Tests
         [InlineData("preview_big preview thumbnail_big", "thumbnail_big")]
         [InlineData("preview_big preview", "preview")]
         [InlineData("preview_big", "preview_big")]
-        [InlineData("", null)]
+        [InlineData(null, null)]
         public async Task PreviewPrefersTheSmallest(string types, string expected)
         {
             _bank.Answer = _ => Bank.Json(new
             {
                 NumResults = 1,
-                Data = new[] { new { Id = "1", Previews = types.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(type => new { Url = type, Type = type }) } }
+                Data = new[] { new { Id = "1", Previews = types?.Split(' ').Select(type => new { Url = type, Type = type }) } }
             });
 
             Assert.Equal(expected, (await _service.ListImagesAsync(0, 1)).Images.Single().PreviewUrl);
-        }
-
-        [Fact]
-        public async Task NoPreviewsGiveNoPreviewUrl()
-        {
-            _bank.Answer = _ => Bank.Json(new { NumResults = 1, Data = new[] { new { Id = "1" } } });
-
-            Assert.Null((await _service.ListImagesAsync(0, 1)).Images.Single().PreviewUrl);
         }
 
         [Theory]
