@@ -26,10 +26,11 @@ namespace MediebankApi
                 var response = context.Response;
                 var names = Directory.GetFiles(args[1]).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal).ToList();
                 var path = request.Url.AbsolutePath.TrimEnd('/');
+                var fileName = path.StartsWith("/previews/") ? WebUtility.UrlDecode(path.Substring(10)) : request.QueryString["ids"];
                 var body = new byte[0];
-                if (path.StartsWith("/previews/") && names.Contains(WebUtility.UrlDecode(path.Substring(10))))
+                if (path.StartsWith("/previews/") && names.Contains(fileName))
                 {
-                    body = File.ReadAllBytes(Path.Combine(args[1], WebUtility.UrlDecode(path.Substring(10))));
+                    body = File.ReadAllBytes(Path.Combine(args[1], fileName));
                 }
                 else if (!path.StartsWith("/api/"))
                 {
@@ -61,10 +62,10 @@ namespace MediebankApi
                         Data = data
                     }));
                 }
-                else if (path == "/api/v1/apps/assets/download" && names.Contains(request.QueryString["ids"]))
+                else if (path == "/api/v1/apps/assets/download" && names.Contains(fileName))
                 {
-                    response.AddHeader("Content-Disposition", $"attachment; filename={request.QueryString["ids"]}");
-                    body = File.ReadAllBytes(Path.Combine(args[1], request.QueryString["ids"]));
+                    response.AddHeader("Content-Disposition", $"attachment; filename={fileName}");
+                    body = File.ReadAllBytes(Path.Combine(args[1], fileName));
                 }
                 else
                 {

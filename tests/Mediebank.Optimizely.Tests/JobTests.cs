@@ -65,7 +65,8 @@ namespace Mediebank.Optimizely.Tests
         [Fact]
         public async Task BrowseListsTheFirstPageAndFlagsImportedImages()
         {
-            await _controller.AddImageToAssetFolder(new MediebankViewModel(), "fjell.png");
+            var imported = new MediebankImageData { Id = "fjell.png", ParentLink = new EPiServer.Core.ContentReference(7) };
+            _repository.Save(imported, EPiServer.DataAccess.SaveAction.Publish, EPiServer.Security.AccessLevel.NoAccess);
 
             var model = await IndexAsync();
 
