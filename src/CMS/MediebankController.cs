@@ -136,10 +136,10 @@ namespace Mediebank.Optimizely.CMS
         private void MarkDownloadedImages(ImageList modelImageList)
         {
             // Loads the MediebankImageData children of the folder once, then matches each listed
-            // image to them by bank Id.
+            // image to them by bank Id. A failed listing, or one without images, has none to match.
             var assetFolder = _contentRepository.Get<ContentFolder>(new ContentReference(_configurationOptions.DownloadToAssetFolderId));
             var downloadedImages = _contentRepository.GetChildren<MediebankImageData>(assetFolder.ContentLink);
-            foreach (var mediebankImage in modelImageList.Images)
+            foreach (var mediebankImage in modelImageList?.Images ?? new ImageMetaData[0])
             {
                 mediebankImage.IsDownloaded = downloadedImages.Any(image => mediebankImage.Id == image.Id);
             }

@@ -3,7 +3,7 @@
  * responses into the core models. Listing converts a page number into an offset, deserializes the
  * JSON and picks one preview URL per image. Downloading returns the raw bytes together with the
  * file name taken from the response headers. Both calls return null when the response status is
- * not successful.
+ * not successful, and a download also when its headers name no file.
  */
 using System.Collections.Specialized;
 using System.Linq;
@@ -40,19 +40,19 @@ namespace Mediebank.Optimizely.Core
             // the client's base address.
             var requestUrl = $"api/v1/apps/assets/download{queryString.ToQueryString()}";
             var response = await _apiClient.GetAsync(requestUrl);
-            if (!response.IsSuccessStatusCode)
+            if (!response.IsSuccessStatusCode || response.Content.Headers.ContentDisposition?.FileName == null)
             {
                 return null;
             }
             
             var byteArray = await response.Content.ReadAsByteArrayAsync();
-            // The file name comes from the Content-Disposition header; it later becomes the asset
-            // name and the source of the blob extension.
+            // The file name comes from the Content-Disposition header, without the quotes around it;
+            // it later becomes the asset name and the source of the blob extension.
             return new Image
             {
                 Data = byteArray,
                 Id = imageId,
-                FileName = response.Content.Headers.ContentDisposition.FileName
+                FileName = response.Content.Headers.ContentDisposition.FileName.Trim('"')
             };
         }
 

@@ -64,7 +64,7 @@ namespace MediebankApi
                 }
                 else if (path == "/api/v1/apps/assets/download" && names.Contains(fileName))
                 {
-                    response.AddHeader("Content-Disposition", $"attachment; filename={fileName}");
+                    response.AddHeader("Content-Disposition", $"attachment; filename=\"{fileName}\"");
                     body = File.ReadAllBytes(Path.Combine(args[1], fileName));
                 }
                 else

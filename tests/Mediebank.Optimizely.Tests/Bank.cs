@@ -46,7 +46,7 @@ namespace Mediebank.Optimizely.Tests
             if (request.RequestUri.AbsolutePath.EndsWith("/download"))
             {
                 var file = new HttpResponseMessage { Content = new ByteArrayContent(Encoding.UTF8.GetBytes(query["ids"])) };
-                file.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment") { FileName = query["ids"] };
+                file.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment") { FileName = $"\"{query["ids"]}\"" };
                 return file;
             }
             var matches = Files.Where(name => name.Contains(query["query"] ?? "")).ToList();

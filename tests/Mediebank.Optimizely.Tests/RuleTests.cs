@@ -73,6 +73,9 @@ namespace Mediebank.Optimizely.Tests
 
             Assert.Null(await _service.ListImagesAsync(0, 2));
             Assert.Null(await _service.DownloadImageAsync("fjord.png"));
+            Assert.Null(((MediebankViewModel)((ViewResult)await CreateController().Index()).Model).ImageList);
+            _bank.Answer = _ => new HttpResponseMessage { Content = new ByteArrayContent(new byte[1]) };
+            Assert.Null(await _service.DownloadImageAsync("fjord.png"));
         }
 
         [Fact]
