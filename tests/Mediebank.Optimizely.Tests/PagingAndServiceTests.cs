@@ -11,12 +11,12 @@ using Xunit;
 
 namespace Mediebank.Optimizely.Tests
 {
-    public class RuleTests
+    public class PagingAndServiceTests
     {
         private readonly Bank _bank = new Bank();
         private readonly MediebankService _service;
 
-        public RuleTests()
+        public PagingAndServiceTests()
         {
             _service = new MediebankService(new MediebankHttpClient(new HttpClient(_bank) { BaseAddress = new Uri("http://bank/") }));
         }

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Mediebank.Optimizely.Tests
 {
-    public class JobTests
+    public class EditorPageTests
     {
         private static readonly string BlobFolder = Path.Combine(Path.GetTempPath(), "mediebank-tests-" + Guid.NewGuid().ToString("N"));
         private static readonly Lazy<InitializationEngine> Engine = new Lazy<InitializationEngine>(() =>
@@ -29,7 +29,7 @@ namespace Mediebank.Optimizely.Tests
         private readonly ContentRepository _repository = new ContentRepository();
         private readonly MediebankController _controller;
 
-        public JobTests()
+        public EditorPageTests()
         {
             _controller = _bank.CreateController(_repository, new MediebankOptions(), BlobFolder);
         }
