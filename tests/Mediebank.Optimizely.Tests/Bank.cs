@@ -28,6 +28,11 @@ namespace Mediebank.Optimizely.Tests
     {
         public static readonly string[] Files = { "fjord.png", "fjell.png", "sol.jpg" };
 
+        // On Mono, the first use of System.Web (HttpUtility too) swaps in the web configuration
+        // system, which does not read this assembly's config file; every test class builds a Bank
+        // first, so the section is read and cached here, whatever order the classes run in.
+        static Bank() => _ = MediebankSection.Configuration;
+
         public List<Uri> Requests { get; } = new List<Uri>();
         public Func<HttpRequestMessage, HttpResponseMessage> Answer { get; set; } = AnswerFromFiles;
 
